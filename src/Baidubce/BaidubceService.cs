@@ -1,0 +1,72 @@
+using Zalvotia.Ics.MeterReader.Baidubce.Dtos;
+using Microsoft.Extensions.Logging;
+using RestSharp;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Volo.Abp.DependencyInjection;
+
+namespace Zalvotia.Ics.MeterReader.Baidubce
+{
+    public class BaidubceService : ITransientDependency
+    {
+        #region Baidu
+        private const string API_KEY = "YOUR_API_KEY";
+        private const string SECRET_KEY = "YOUR_SECRET_KEY";
+        private readonly ILogger<BaidubceService> Logger;
+        public BaidubceService(ILogger<BaidubceService> logger)
+        {
+            Logger = logger;
+        }
+
+        public async Task<string> GetOcrMeterAsync(byte[] imageData)
+        {
+            var options = new RestClientOptions("https://aip.baidubce.com");
+            var client = new RestClient(options);
+            var request = new RestRequest("/rest/2.0/ocr/v1/meter", Method.Post);
+            request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
+            request.AddHeader("Accept", "application/json");
+            {
+                var accessToken = await GetAccessTokenAsync();
+                request.AddQueryParameter("access_token", accessToken);
+                request.AddParameter("image", Convert.ToBase64String(imageData));
+                request.AddParameter("probability", "false");
+                request.AddParameter("poly_location", "false");
+            }
+            var idr = await client.ExecuteAsync<BaidubceWordResultDto>(request);
+            Logger.LogInformation(idr.Content);
+            var o = idr.Data;
+            if (o == null || o.words_result == null || o.words_result.Length == 0)
+            {
+                return "";
+            }
+            var x = o.words_result[0];
+            if (string.IsNullOrEmpty(x.words))
+            {
+                return "";
+            }
+            return x.words;
+        }
+
+        protected async Task<string> GetAccessTokenAsync()
+        {
+            var options = new RestClientOptions("https://aip.baidubce.com");
+            var client = new RestClient(options);
+            var request = new RestRequest("/oauth/2.0/token");
+            {
+                request.AddParameter("grant_type", "client_credentials");
+                request.AddParameter("client_id", API_KEY);
+                request.AddParameter("client_secret", SECRET_KEY);
+            }
+            var idr = await client.ExecuteAsync<BaidubceTokenResultDto>(request);
+            Logger.LogInformation("Token request status: {StatusCode}", idr.StatusCode);
+            if (idr.Data == null)
+            {
+                return "";
+            }
+            return idr.Data.access_token;
+        }
+
+        #endregion
+    }
+}
