@@ -1,4 +1,5 @@
 using Zalvotia.Ics.MeterReader.Baidubce.Dtos;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using RestSharp;
 using System;
@@ -14,14 +15,16 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
         private const string API_KEY = "YOUR_API_KEY";
         private const string SECRET_KEY = "YOUR_SECRET_KEY";
         private readonly ILogger<BaidubceService> Logger;
-        public BaidubceService(ILogger<BaidubceService> logger)
+        private readonly string Url;
+        public BaidubceService(ILogger<BaidubceService> logger, IConfiguration configuration)
         {
             Logger = logger;
+            Url = configuration["Baidubce:Url"] ?? "https://aip.baidubce.com";
         }
 
         public async Task<string> GetOcrMeterAsync(byte[] imageData)
         {
-            var options = new RestClientOptions("https://aip.baidubce.com");
+            var options = new RestClientOptions(Url);
             var client = new RestClient(options);
             var request = new RestRequest("/rest/2.0/ocr/v1/meter", Method.Post);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -50,7 +53,7 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
 
         protected async Task<string> GetAccessTokenAsync()
         {
-            var options = new RestClientOptions("https://aip.baidubce.com");
+            var options = new RestClientOptions(Url);
             var client = new RestClient(options);
             var request = new RestRequest("/oauth/2.0/token");
             {

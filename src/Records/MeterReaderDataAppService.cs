@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using AutoMapper.Internal.Mappers;
 using Zalvotia.Abp.Upload.Uploads;
-using Zalvotia.Abp.Upload.Uploads.Dtos;
 using Zalvotia.Ics.MeterReader.Baidubce;
 using Zalvotia.Ics.MeterReader.Clients;
 using Zalvotia.Ics.MeterReader.Clients.Dtos;
@@ -14,7 +13,6 @@ using Volo.Abp;
 using Volo.Abp.Caching;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
-using Volo.Abp.Uow;
 
 namespace Zalvotia.Ics.MeterReader.Records
 {
@@ -27,12 +25,10 @@ namespace Zalvotia.Ics.MeterReader.Records
         private readonly IDistributedCache<MeterReaderRecordDto, string> _lastRecordCache;
 
         public MeterReaderDataAppService(
-            IServiceProvider serviceProvider,
             IMeterReaderClientRepository clientRepository,
             IUploadFileAppService uploadService,
             IMeterReaderSuperRecordAppService service,
-            IDistributedCache<MeterReaderRecordDto, string> lastRecordCache) :
-            base(serviceProvider)
+            IDistributedCache<MeterReaderRecordDto, string> lastRecordCache)
         {
             _clientRepository = clientRepository;
             _uploadService = uploadService;
