@@ -25,7 +25,7 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
         public async Task<string> GetOcrMeterAsync(byte[] imageData)
         {
             var options = new RestClientOptions(Url);
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest("/rest/2.0/ocr/v1/meter", Method.Post);
             request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
             request.AddHeader("Accept", "application/json");
@@ -54,7 +54,7 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
         protected async Task<string> GetAccessTokenAsync()
         {
             var options = new RestClientOptions(Url);
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest("/oauth/2.0/token");
             {
                 request.AddParameter("grant_type", "client_credentials");
