@@ -36,19 +36,19 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
                 request.AddParameter("probability", "false");
                 request.AddParameter("poly_location", "false");
             }
-            var idr = await client.ExecuteAsync<BaidubceWordResultDto>(request);
-            Logger.LogInformation(idr.Content);
-            var o = idr.Data;
-            if (o == null || o.words_result == null || o.words_result.Length == 0)
+            var response = await client.ExecuteAsync<BaidubceWordResultDto>(request);
+            Logger.LogInformation(response.Content);
+            var result = response.Data;
+            if (result == null || result.words_result == null || result.words_result.Length == 0)
             {
                 return "";
             }
-            var x = o.words_result[0];
-            if (string.IsNullOrEmpty(x.words))
+            var wordsResult = result.words_result[0];
+            if (string.IsNullOrEmpty(wordsResult.words))
             {
                 return "";
             }
-            return x.words;
+            return wordsResult.words;
         }
 
         protected async Task<string> GetAccessTokenAsync()
@@ -61,13 +61,13 @@ namespace Zalvotia.Ics.MeterReader.Baidubce
                 request.AddParameter("client_id", API_KEY);
                 request.AddParameter("client_secret", SECRET_KEY);
             }
-            var idr = await client.ExecuteAsync<BaidubceTokenResultDto>(request);
-            Logger.LogInformation("Token request status: {StatusCode}", idr.StatusCode);
-            if (idr.Data == null)
+            var response = await client.ExecuteAsync<BaidubceTokenResultDto>(request);
+            Logger.LogInformation("Token request status: {StatusCode}", response.StatusCode);
+            if (response.Data == null)
             {
                 return "";
             }
-            return idr.Data.access_token;
+            return response.Data.access_token;
         }
 
         #endregion
