@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using AutoMapper.Internal.Mappers;
 using Zalvotia.Abp.Upload.Uploads;
 using Zalvotia.Ics.MeterReader.Baidubce;
 using Zalvotia.Ics.MeterReader.Clients;
@@ -20,19 +19,19 @@ namespace Zalvotia.Ics.MeterReader.Records
     {
         private readonly IMeterReaderClientRepository _clientRepository;
         private readonly IUploadFileAppService _uploadService;
-        private readonly IMeterReaderSuperRecordAppService _service;
+        private readonly IMeterReaderSuperRecordAppService _recordService;
 
         private readonly IDistributedCache<MeterReaderRecordDto, string> _lastRecordCache;
 
         public MeterReaderDataAppService(
             IMeterReaderClientRepository clientRepository,
             IUploadFileAppService uploadService,
-            IMeterReaderSuperRecordAppService service,
+            IMeterReaderSuperRecordAppService recordService,
             IDistributedCache<MeterReaderRecordDto, string> lastRecordCache)
         {
             _clientRepository = clientRepository;
             _uploadService = uploadService;
-            _service = service;
+            _recordService = recordService;
             _lastRecordCache = lastRecordCache;
         }
 
@@ -81,15 +80,15 @@ namespace Zalvotia.Ics.MeterReader.Records
                 RecordTime = DateTime.Now,
                 ImagePath = filepath,
                 ImageUrl = url,
-                BatteryLevel = (int)batteryLevel
+                BatteryLevel = batteryLevel
             };
 
-            var bs = LazyServiceProvider.GetRequiredService<BaidubceService>();
+            var baidubceService = LazyServiceProvider.GetRequiredService<BaidubceService>();
             if (imageData != null && imageData.Length > 0)
             {
                 try
                 {
-                    input.Words = await bs.GetOcrMeterAsync(imageData);
+                    input.Words = await baidubceService.GetOcrMeterAsync(imageData);
                     input.Words ??= "";
                     try
                     {
@@ -110,7 +109,7 @@ namespace Zalvotia.Ics.MeterReader.Records
             }
             using (CurrentTenant.Change(client.TenantId))
             {
-                lastRecord = await _service.CreateAsync(input);
+                lastRecord = await _recordService.CreateAsync(input);
             }
             await _lastRecordCache.SetAsync(deviceNo, lastRecord, new DistributedCacheEntryOptions()
             {
@@ -138,7 +137,7 @@ namespace Zalvotia.Ics.MeterReader.Records
 
             using (CurrentTenant.Change(client.TenantId))
             {
-                lastRecord = await _service.CreateAsync(new CreateMeterReaderRecordDto()
+                lastRecord = await _recordService.CreateAsync(new CreateMeterReaderRecordDto()
                 {
                     ClientId = client.Id,
                     DeviceNo = deviceNo,
@@ -147,7 +146,7 @@ namespace Zalvotia.Ics.MeterReader.Records
                     RecordTime = DateTime.Now,
                     ImagePath = "",
                     ImageUrl = "",
-                    BatteryLevel = (int)batteryLevel
+                    BatteryLevel = batteryLevel
                 });
             }
             await _lastRecordCache.SetAsync(deviceNo, lastRecord, new DistributedCacheEntryOptions()
